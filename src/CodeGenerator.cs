@@ -84,9 +84,10 @@ namespace NationalInstruments.MeasurementStudio.VisionAssistant
             }
 
             // HttpRuntime.Cache.Add does not replace an existing key, so a value left from an
-            // earlier run in the same host domain stays in place and the new one is ignored.
+            // earlier run in the same host domain is removed first.
             foreach (string key in cache.Keys)
             {
+                HttpRuntime.Cache.Remove(key);
                 // Items are marked NotRemovable with no expiry so the page can still read them
                 // while it runs.
                 HttpRuntime.Cache.Add(key, cache[key], null, System.Web.Caching.Cache.NoAbsoluteExpiration, System.Web.Caching.Cache.NoSlidingExpiration, System.Web.Caching.CacheItemPriority.NotRemovable, null);
