@@ -112,6 +112,8 @@ namespace Example
             return first;
         }
 
+        // Takes size bytes at the next multiple of 4 for a 4-byte field, else of the pointer size,
+        // so Allocate(0) only aligns.
         IntPtr Allocate(int size)
         {
             int alignment = size == 4 ? 4 : IntPtr.Size;
