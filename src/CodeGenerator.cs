@@ -94,8 +94,35 @@ namespace NationalInstruments.MeasurementStudio.VisionAssistant
             }
 
             // The template file name is resolved against the host's physical directory; page
-            // output goes straight into the writer.
-            HttpRuntime.ProcessRequest(new SimpleWorkerRequest(templateFile, string.Empty, writer));
+            // output goes straight into the writer, and a page that fails is not taken for code.
+            TemplateRequest request = new TemplateRequest(templateFile, writer);
+            HttpRuntime.ProcessRequest(request);
+            if (request.Status != 200)
+            {
+                throw new InvalidOperationException(templateFile + " failed with status " + request.Status);
+            }
+        }
+
+        /// <summary>
+        /// Keeps the status that ASP.NET sends for the page, which writes its error page into the
+        /// same writer as its code.
+        /// </summary>
+        class TemplateRequest : SimpleWorkerRequest
+        {
+            int _status;
+
+            public TemplateRequest(string page, TextWriter output) : base(page, string.Empty, output) { }
+
+            public int Status
+            {
+                get { return _status; }
+            }
+
+            public override void SendStatus(int statusCode, string statusDescription)
+            {
+                _status = statusCode;
+                base.SendStatus(statusCode, statusDescription);
+            }
         }
 
         /// <summary>

@@ -84,13 +84,16 @@ namespace CodeGeneratorTests
         }
 
         [Fact]
-        public void GenerateWritesNoFileForAMissingRecipeOrLibrary()
+        public void GenerateWritesNoFileForAMissingRecipeOrLibraryOrAFailingPage()
         {
             string path = Path.Combine(_folder, "Missing.cs");
             IntPtr recipe = Native.LayExample(Path.Combine(_folder, "Missing.aspx"));
+            string failing = Path.Combine(Path.GetDirectoryName(Page), "Failing.aspx");
+            File.WriteAllText(failing, "<%@ Page Language=\"C#\" %><% throw new InvalidOperationException(); %>");
 
             Assert.Throws<ArgumentNullException>(() => CodeGenerator.Generate(0, path, "Demo", true, 4, false, "1.0"));
             Assert.Throws<FileNotFoundException>(() => CodeGenerator.Generate(recipe.ToInt32(), path, "Demo", true, 4, false, "1.0"));
+            Assert.Throws<InvalidOperationException>(() => CodeGenerator.Generate(Native.LayExample(failing).ToInt32(), path, "Demo", true, 4, false, "1.0"));
             Assert.False(File.Exists(path));
         }
 
