@@ -89,7 +89,7 @@ namespace CodeGeneratorTests
             string path = Path.Combine(_folder, "Missing.cs");
             IntPtr recipe = Native.LayExample(Path.Combine(_folder, "Missing.aspx"));
             string failing = Path.Combine(Path.GetDirectoryName(Page), "Failing.aspx");
-            File.WriteAllText(failing, "<%@ Page Language=\"C#\" %><% throw new InvalidOperationException(); %>");
+            File.WriteAllText(failing, "<%@ Page Language=\"C#\" %><% throw new NotSupportedException(); %>");
 
             Assert.Throws<ArgumentNullException>(() => CodeGenerator.Generate(0, path, "Demo", true, 4, false, "1.0"));
             Assert.Throws<FileNotFoundException>(() => CodeGenerator.Generate(recipe.ToInt32(), path, "Demo", true, 4, false, "1.0"));
