@@ -149,8 +149,7 @@ namespace NationalInstruments.MeasurementStudio.VisionAssistant
                 {
                     // convert each template value pointer to a template value structure
                     mxwCodeTemplateValue value = ((mxwCodeTemplateValue*)(template.values).ToPointer())[j];
-                    IntPtr vp = value.name;
-                    string valueName = new string((char*)vp.ToPointer());
+                    string valueName = new string((char*)(value.name).ToPointer());
                     // Native variants are converted to managed objects, and unsigned 32-bit values
                     // become Int32, so values above int.MaxValue throw OverflowException.
                     object obj = Marshal.GetObjectForNativeVariant(value.value);
