@@ -146,12 +146,9 @@ namespace NationalInstruments.MeasurementStudio.VisionAssistant
                 className = "C" + className;
             }
 
-            string outputCode = null;
-            Recipe recipe = null;
-
             // The recipe is translated before anything else, so a malformed recipe fails before
             // any host is created or file is written.
-            recipe = new Recipe(recipePtr);
+            Recipe recipe = new Recipe(recipePtr);
 
             // get the library name
             // NOTE: currently, all snippets come from one library; however, this could change
@@ -178,7 +175,7 @@ namespace NationalInstruments.MeasurementStudio.VisionAssistant
             generatorManager.AddToCache(ExampleCodeRecipeCacheKey, new Hashtable());
 
             // generate the code
-            outputCode = generatorManager.Generate(library);
+            string outputCode = generatorManager.Generate(library);
 
             // write the file
             File.WriteAllBytes(outputFilePath, Encoding.Default.GetBytes(outputCode));
