@@ -29,7 +29,7 @@ namespace NationalInstruments.MeasurementStudio.VisionAssistant
         const string MaxTaskNameCacheKey = "MaxTaskName";
         const string ExampleCodeRecipeCacheKey = "ExampleCodeRecipe";
 
-        public CodeGenerator() : base() { }
+        public CodeGenerator() { }
 
         // when this marshaled object is passed to another application domain,
         // this ensures that it remains active the entire time the application domain is active.
