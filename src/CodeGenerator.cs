@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Web.Hosting;
-using System.Runtime.Remoting.Lifetime;
 using System.IO;
 using System.Web;
 using System.Collections;

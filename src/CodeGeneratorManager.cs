@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.Remoting.Lifetime;
 using System.IO;
 using System.Web.Hosting;
-using System.Web;
 
 namespace NationalInstruments.MeasurementStudio.VisionAssistant
 {
