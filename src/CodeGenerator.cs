@@ -5,6 +5,7 @@ using System.Web.Hosting;
 using System.IO;
 using System.Web;
 using System.Collections;
+using System.Net;
 
 namespace NationalInstruments.MeasurementStudio.VisionAssistant
 {
@@ -96,7 +97,7 @@ namespace NationalInstruments.MeasurementStudio.VisionAssistant
             // output goes straight into the writer, and a page that fails is not taken for code.
             TemplateRequest request = new TemplateRequest(templateFile, writer);
             HttpRuntime.ProcessRequest(request);
-            if (request.Status != 200)
+            if (request.Status != (int)HttpStatusCode.OK)
             {
                 throw new InvalidOperationException(templateFile + " failed with status " + request.Status);
             }
